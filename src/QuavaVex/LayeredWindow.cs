@@ -352,7 +352,7 @@ namespace QuavaVex
             set => m_height = value;
         }
 
-        private float m_opacity;
+        private float m_opacity = 1.0f;
         public float Opacity
         {
             get
@@ -379,8 +379,7 @@ namespace QuavaVex
         }
 
         /// <summary>
-        /// Alpha and Opacity share the same blend byte, but setting Alpha does not change
-        /// m_opacity, so Opacity may then report an older value.
+        /// Alpha and Opacity share the same blend byte; setting Alpha moves Opacity to Alpha / 255.
         /// </summary>
         public byte Alpha
         {
@@ -394,6 +393,7 @@ namespace QuavaVex
                     return;
 
                 _blend.SourceConstantAlpha = value;
+                m_opacity = value / 255.0f;
                 Update();
             }
         }
@@ -521,8 +521,9 @@ namespace QuavaVex
             else if (msg == 16)
             {   // WM_CLOSE
                 // Close raises Closing first, and a cancelled close returns without disposing.
-                // DefWindowProc then still handles WM_CLOSE for this window.
+                // WM_CLOSE is not passed on, so a cancelled close leaves the window open.
                 Close();
+                return IntPtr.Zero;
             }
 
             IntPtr pResult = DefWndProc(hWnd, msg, wParam, lParam);
@@ -665,6 +666,9 @@ namespace QuavaVex
                     this.Tag = null;
                 }
 
+                // The window is destroyed before its class is unregistered, which fails while a
+                // window of the class lives.
+                DestroyWindow(_hWnd);
                 _hWnd = IntPtr.Zero;
 
                 if (_atom != 0)
@@ -677,6 +681,8 @@ namespace QuavaVex
                     _atom = 0;
                 }
 
+                DeleteDC(_hdcScreen);
+                DeleteObject(_hBitmap);
                 _hdcBitmap = IntPtr.Zero;
                 _hdcScreen = IntPtr.Zero;
                 _hBitmap = IntPtr.Zero;
