@@ -28,7 +28,8 @@ namespace QuavaVex.Tests
 
         /// <summary>
         /// ShowDialog, with the user's WM_CLOSEs posted once it shows; a WM_QUIT is posted as a
-        /// guard only when the modal loop has not returned after them, so every test ends.
+        /// guard only when the modal loop has not returned after them, so every test ends, and
+        /// then fails.
         /// </summary>
         private static void ShowDialog(LayeredWindow window, int closes)
         {
@@ -40,13 +41,10 @@ namespace QuavaVex.Tests
             using (var returned = new ManualResetEventSlim())
             {
                 var guard = Task.Run(() =>
-                {
-                    if (!returned.Wait(5000))
-                        PostMessage(IntPtr.Zero, WM_QUIT, IntPtr.Zero, IntPtr.Zero);
-                });
+                    !returned.Wait(5000) && PostMessage(IntPtr.Zero, WM_QUIT, IntPtr.Zero, IntPtr.Zero));
                 window.ShowDialog();
                 returned.Set();
-                guard.Wait();
+                Assert.False(guard.Result, "the modal loop did not end by itself");
             }
         }
 
@@ -110,6 +108,21 @@ namespace QuavaVex.Tests
 
                 Assert.Equal(1, closing);
                 Assert.True(window.IsDisposed);
+            }
+        }
+
+        [Fact]
+        public void TwoWindowsAtOnceEachGetTheirOwnMessages()
+        {
+            using (var first = NewWindow())
+            {
+                first.Show();
+                var second = NewWindow();
+
+                ShowDialog(second, 1);
+
+                Assert.True(second.IsDisposed);
+                Assert.False(first.IsDisposed);
             }
         }
 

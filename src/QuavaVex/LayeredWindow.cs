@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Reflection;
@@ -136,6 +137,7 @@ namespace QuavaVex
         #region member fields
 
         private static WndProcDelegate _wndProc;
+        private static readonly Dictionary<IntPtr, LayeredWindow> _windows = new Dictionary<IntPtr, LayeredWindow>();
         private readonly object _sync;
         private readonly NativeSize _size;
         private static IntPtr _hInstance;
@@ -179,9 +181,10 @@ namespace QuavaVex
             WindowClass wc;
 
             // Only the first instance creates the delegate; later instances reuse it because the
-            // class registered with it is shared by name.
+            // class registered with it is shared by name. It hands each message to the instance
+            // whose window it is.
             if (_wndProc == null)
-                _wndProc = new WndProcDelegate(WndProc);
+                _wndProc = new WndProcDelegate(RouteWndProc);
 
             // Register a window class. Exception generated if failed.
             {
@@ -249,6 +252,9 @@ namespace QuavaVex
 
             if (_hWnd == IntPtr.Zero)
                 throw new Win32Exception();
+
+            lock (_windows)
+                _windows[_hWnd] = this;
         }
 
         private int MessageLoop()
@@ -506,6 +512,16 @@ namespace QuavaVex
             }
         }
 
+        private static IntPtr RouteWndProc(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam)
+        {
+            LayeredWindow window;
+            lock (_windows)
+                _windows.TryGetValue(hWnd, out window);
+
+            // Messages sent while CreateWindowEx runs come before the window is known.
+            return window != null ? window.WndProc(hWnd, msg, wParam, lParam) : DefWindowProc(hWnd, msg, wParam, lParam);
+        }
+
         //
         // WndProc is a callback, called by Win32API
         //
@@ -669,6 +685,8 @@ namespace QuavaVex
                 // The window is destroyed before its class is unregistered, which fails while a
                 // window of the class lives.
                 DestroyWindow(_hWnd);
+                lock (_windows)
+                    _windows.Remove(_hWnd);
                 _hWnd = IntPtr.Zero;
 
                 if (_atom != 0)
@@ -681,6 +699,8 @@ namespace QuavaVex
                     _atom = 0;
                 }
 
+                // The DC's first object is selected back, so the bitmap is deleted unselected.
+                SelectObject(_hdcScreen, _hdcBitmap);
                 DeleteDC(_hdcScreen);
                 DeleteObject(_hBitmap);
                 _hdcBitmap = IntPtr.Zero;
