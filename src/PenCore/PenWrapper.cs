@@ -7,7 +7,7 @@ namespace PenCore
     internal class PenWrapper : IDisposable
     {
         private float[] compoundArray;
-        private readonly object comparePen;
+        private readonly Pen pen;
         private PenMode compoundStyle;
         private bool enabled;
 
@@ -38,7 +38,7 @@ namespace PenCore
             return compoundArray;
         }
 
-        public Pen Pen => (Pen)comparePen;
+        public Pen Pen => pen;
 
         public int HalfWidth
         {
@@ -112,7 +112,7 @@ namespace PenCore
 
         protected PenWrapper(Pen pen, bool clone)
         {
-            comparePen = clone ? pen.Clone() : pen;
+            this.pen = clone ? (Pen)pen.Clone() : pen;
             Pen.Alignment = PenAlignment.Center;
 
             // Doubling the width and keeping only half of it through the compound array keeps the
@@ -129,9 +129,9 @@ namespace PenCore
             return HalfWidth > 0 && (Pen.PenType != PenType.SolidColor || PenColor.A > 0);
         }
 
-        public static bool IsVisibleWrapper2(object Pcv)
+        public static bool IsVisible(PenWrapper wrapper)
         {
-            return Pcv != null && ((PenWrapper)Pcv).IsVisible();
+            return wrapper != null && wrapper.IsVisible();
         }
 
         public void Dispose()

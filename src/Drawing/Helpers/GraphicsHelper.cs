@@ -185,9 +185,9 @@ namespace Drawing.Helpers
             // When the pen is Enabled the border is drawn before the fill, so the fill paints over
             // the inner part of the stroke. Otherwise the border is drawn after the fill and stays
             // fully visible.
-            if (pen != null && PenWrapper.IsVisibleWrapper2(pen) && pen.Enabled)
+            if (pen != null && PenWrapper.IsVisible(pen) && pen.Enabled)
             {
-                graphics.DrawPath((Pen)pen.Pen, graphicsPath);
+                graphics.DrawPath(pen.Pen, graphicsPath);
             }
 
             if (brush != null)
@@ -195,9 +195,9 @@ namespace Drawing.Helpers
                 graphics.FillPath(brush, graphicsPath);
             }
 
-            if (pen != null && PenWrapper.IsVisibleWrapper2(pen) && !pen.Enabled)
+            if (pen != null && PenWrapper.IsVisible(pen) && !pen.Enabled)
             {
-                graphics.DrawPath((Pen)pen.Pen, graphicsPath);
+                graphics.DrawPath(pen.Pen, graphicsPath);
             }
         }
 
