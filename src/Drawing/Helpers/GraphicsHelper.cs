@@ -48,25 +48,25 @@ namespace Drawing.Helpers
         /// <param name="textWidth">指示宽度参数，如大于0则按指定宽度换行计算</param>
         /// <param name="format">文本格式化方式</param>
         /// <returns>字符宽高的大小</returns>
-        public static SizeF MeasureText(object s, object f, int textWidth = 0, StringFormat format = null)
+        public static SizeF MeasureText(string s, Font f, int textWidth = 0, StringFormat format = null)
         {
             // A height of 999999 lets text wrap to the given width with almost no height limit. A
             // layout size of 0x0 puts no limit on the measured size.
             return MeasureTextSize(s, f, new SizeF(textWidth, textWidth > 0 ? 999999 : 0), format);
         }
 
-        public static SizeF MeasureTextSize(object s, object f, SizeF layoutArea, StringFormat format = null)
+        public static SizeF MeasureTextSize(string s, Font f, SizeF layoutArea, StringFormat format = null)
         {
-            IntPtr hdc2 = IntPtr.Zero;
+            IntPtr hdc = IntPtr.Zero;
             Graphics g = null;
             try
             {
                 // Measures against the screen's device context, so no control or window handle is
                 // needed.
-                hdc2 = GetDC(IntPtr.Zero);
-                g = Graphics.FromHdc(hdc2);
+                hdc = GetDC(IntPtr.Zero);
+                g = Graphics.FromHdc(hdc);
                 g.PixelOffsetMode = PixelOffsetMode.HighQuality;
-                return g.MeasureString((string)s, (Font)f, layoutArea, format);
+                return g.MeasureString(s, f, layoutArea, format);
             }
             finally
             {
@@ -75,9 +75,9 @@ namespace Drawing.Helpers
                 {
                     g.Dispose();
                 }
-                if (hdc2 != IntPtr.Zero)
+                if (hdc != IntPtr.Zero)
                 {
-                    ReleaseDC(IntPtr.Zero, hdc2);
+                    ReleaseDC(IntPtr.Zero, hdc);
                 }
             }
         }
@@ -134,13 +134,13 @@ namespace Drawing.Helpers
         /// <param name="shadow">阴影大小</param>
         /// <param name="offsetX">X偏移</param>
         /// <param name="offsetY">Y偏移</param>
-        public static void DrawRoundedRectShadow(object g, Rectangle rt, object brush, object pen, int radius, Color color, int shadow = 0, int offsetX = 0, int offsetY = 0)
+        public static void DrawRoundedRectShadow(Graphics g, Rectangle rt, Brush brush, PenWrapper pen, int radius, Color color, int shadow = 0, int offsetX = 0, int offsetY = 0)
         {
             // With a transparent color, or with no blur and no offset, no shadow would be visible,
             // so only the shape is painted.
             if (color.A == 0 || (shadow == 0 && offsetX == 0 && offsetY == 0))
             {
-                FillRoundedRect(g, rt, (Brush)brush, (PenWrapper)pen, radius);
+                FillRoundedRect(g, rt, brush, pen, radius);
                 return;
             }
             GraphicsPath gp = null;
@@ -151,8 +151,8 @@ namespace Drawing.Helpers
                 shBitmap = ShadowRenderer.RenderShadowBitmap(gp, color, shadow);
                 Rectangle rect = ShadowRenderer.ExpandRect(rt, shadow);
                 rect.Offset(offsetX, offsetY);
-                ((Graphics)g).DrawImageUnscaled(shBitmap, rect.Location);
-                PaintPath(g, gp, (Brush)brush, (PenWrapper)pen);
+                g.DrawImageUnscaled(shBitmap, rect.Location);
+                PaintPath(g, gp, brush, pen);
             }
             finally
             {
@@ -169,7 +169,7 @@ namespace Drawing.Helpers
         /// <param name="brush">画刷</param>
         /// <param name="pen">画笔</param>
         /// <param name="radius">角角半径</param>
-        public static void FillRoundedRect(object g, Rectangle rt, Brush brush = null, PenWrapper pen = null, int radius = 0)
+        public static void FillRoundedRect(Graphics g, Rectangle rt, Brush brush = null, PenWrapper pen = null, int radius = 0)
         {
             using (var path = CreateRoundedPath(rt, radius))
             {
@@ -177,27 +177,24 @@ namespace Drawing.Helpers
             }
         }
 
-        public static void PaintPath(object g, object path, Brush brush = null, PenWrapper pen = null)
+        public static void PaintPath(Graphics g, GraphicsPath path, Brush brush = null, PenWrapper pen = null)
         {
-            Graphics graphics = (Graphics)g;
-            GraphicsPath graphicsPath = (GraphicsPath)path;
-
             // When the pen is Enabled the border is drawn before the fill, so the fill paints over
             // the inner part of the stroke. Otherwise the border is drawn after the fill and stays
             // fully visible.
             if (pen != null && PenWrapper.IsVisible(pen) && pen.Enabled)
             {
-                graphics.DrawPath(pen.Pen, graphicsPath);
+                g.DrawPath(pen.Pen, path);
             }
 
             if (brush != null)
             {
-                graphics.FillPath(brush, graphicsPath);
+                g.FillPath(brush, path);
             }
 
             if (pen != null && PenWrapper.IsVisible(pen) && !pen.Enabled)
             {
-                graphics.DrawPath(pen.Pen, graphicsPath);
+                g.DrawPath(pen.Pen, path);
             }
         }
 
@@ -211,9 +208,9 @@ namespace Drawing.Helpers
             /// <param name="pathBounds">图形的边界矩形</param>
             /// <param name="offsetWidth">偏移宽度</param>
             /// <returns>阴影图片的矩形</returns>
-            public static Rectangle ComputeShadowRect(object path, int shadow, out Rectangle pathBounds, out int offsetWidth)
+            public static Rectangle ComputeShadowRect(GraphicsPath path, int shadow, out Rectangle pathBounds, out int offsetWidth)
             {
-                Rectangle rectResult = pathBounds = Rectangle.Ceiling(((GraphicsPath)path).GetBounds());
+                Rectangle rectResult = pathBounds = Rectangle.Ceiling(path.GetBounds());
                 // The margin on each side is twice the shadow size, so there is room for the blur
                 // to spread. Example: path bounds 100x50 with shadow 5 give offsetWidth 10 and a
                 // 120x70 image.
@@ -231,7 +228,7 @@ namespace Drawing.Helpers
                 return rect;
             }
 
-            public static Bitmap RenderShadowBitmap(object path, Color color, int shadow = 5)
+            public static Bitmap RenderShadowBitmap(GraphicsPath path, Color color, int shadow = 5)
             {
                 Rectangle pathBounds;
                 int offsetWidth;
@@ -254,7 +251,7 @@ namespace Drawing.Helpers
                     // Moves the path so that its bounds start at (offsetWidth, offsetWidth) inside
                     // the bitmap, centred within the margin.
                     matrix.Translate(-pathBounds.X + offsetWidth, -pathBounds.Y + offsetWidth);
-                    shadowPath = (GraphicsPath)((GraphicsPath)path).Clone();
+                    shadowPath = (GraphicsPath)path.Clone();
                     shadowPath.Transform(matrix);
                     brush = new SolidBrush(color);
                     g = Graphics.FromImage(bitmap);
