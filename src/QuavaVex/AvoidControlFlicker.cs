@@ -45,10 +45,7 @@ namespace QuavaVex
                 // zero.
                 if (mFrozenState == 0) return;
 
-                int m_lockCount;
-                m_lockCount = --mFrozenState;
-
-                switch (m_lockCount)
+                switch (--mFrozenState)
                 {
                     case 0:
                         // Only the last unfreeze sends this and repaints the control with its
@@ -71,12 +68,8 @@ namespace QuavaVex
                 // Hidden or handleless controls are skipped, leaving the count unchanged.
                 if (!control.IsHandleCreated || !control.Visible) return;
 
-                int m_lockCount;
-                m_lockCount = mFrozenState;
-                mFrozenState = m_lockCount + 1;
-
                 // Only the first of nested freezes sends the message.
-                if (m_lockCount == 0)
+                if (mFrozenState++ == 0)
                 {
                     SendMessage(control.Handle, 11, 0, 0);
                 }
