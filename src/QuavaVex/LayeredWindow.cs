@@ -16,21 +16,21 @@ namespace QuavaVex
         [StructLayout(LayoutKind.Sequential)]
         private class NativeSize
         {
-            public int Width2;
-            public int Height2;
+            public int Width;
+            public int Height;
 
             public static readonly NativeSize ZeroSize = new NativeSize();
 
             public NativeSize()
             {
-                this.Width2 = 0;
-                this.Height2 = 0;
+                this.Width = 0;
+                this.Height = 0;
             }
 
             public NativeSize(int width, int height)
             {
-                this.Width2 = width;
-                this.Height2 = height;
+                this.Width = width;
+                this.Height = height;
             }
         }
 
@@ -143,10 +143,10 @@ namespace QuavaVex
         private static IntPtr _hInstance;
         private IntPtr _hWnd;
         private IntPtr _hBitmap;
-        private IntPtr _hdcBitmap;
-        private IntPtr _hdcScreen;
+        private IntPtr _hOldBitmap;
+        private IntPtr _hdcMemory;
         private IntPtr _activeWnd;
-        private bool _bWndClassRegistered;
+        private bool _bRunMessageLoop;
         private short _atom;
         private BlendFunction _blend;
 
@@ -262,10 +262,10 @@ namespace QuavaVex
             NativeMessage msg = new NativeMessage();
             int ret;
 
-            // The loop exits when WM_DESTROY clears _bWndClassRegistered or when GetMessage
+            // The loop exits when WM_DESTROY clears _bRunMessageLoop or when GetMessage
             // returns 0 for WM_QUIT. GetMessage returns -1 on error, and that error code becomes
             // the method's result.
-            while (_bWndClassRegistered && (ret = GetMessage(ref msg, IntPtr.Zero, 0, 0)) != 0)
+            while (_bRunMessageLoop && (ret = GetMessage(ref msg, IntPtr.Zero, 0, 0)) != 0)
             {
                 if (ret == -1)
                     return Marshal.GetLastWin32Error();
@@ -474,7 +474,7 @@ namespace QuavaVex
         public LayeredWindow(Bitmap bmp, bool keepBmp = false)
         {
             _sync = new object();
-            _bWndClassRegistered = true;
+            _bRunMessageLoop = true;
             _blend = new BlendFunction
             {
                 BlendOp = 0,
@@ -490,12 +490,12 @@ namespace QuavaVex
                 // with the class.
                 RegisterNewClass();
 
-                _hdcScreen = CreateCompatibleDC(IntPtr.Zero);
+                _hdcMemory = CreateCompatibleDC(IntPtr.Zero);
                 _hBitmap = bmp.GetHbitmap(Color.Empty);
                 // The bitmap must be selected into the memory DC because UpdateLayeredWindow reads
-                // its pixels from _hdcScreen. The return value is the DC's previously selected
+                // its pixels from _hdcMemory. The return value is the DC's previously selected
                 // object.
-                _hdcBitmap = SelectObject(_hdcScreen, _hBitmap);
+                _hOldBitmap = SelectObject(_hdcMemory, _hBitmap);
 
                 this.Width = bmp.Width;
                 this.Height = bmp.Height;
@@ -532,7 +532,7 @@ namespace QuavaVex
                 // Re-enables the window disabled by ShowDialog before the modal loop ends, so the
                 // owner can take input again.
                 EnableWindow(_activeWnd, true);
-                _bWndClassRegistered = false;
+                _bRunMessageLoop = false;
             }
             else if (msg == 16)
             {   // WM_CLOSE
@@ -542,9 +542,7 @@ namespace QuavaVex
                 return IntPtr.Zero;
             }
 
-            IntPtr pResult = DefWndProc(hWnd, msg, wParam, lParam);
-
-            return pResult;
+            return DefWndProc(hWnd, msg, wParam, lParam);
         }
 
         protected virtual IntPtr DefWndProc(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam)
@@ -628,7 +626,7 @@ namespace QuavaVex
                 return;
 
             // 1400: invalid window handle
-            if (!UpdateLayeredWindow(_hWnd, IntPtr.Zero, NativeLocation, _size, _hdcScreen, NativeSize.ZeroSize,
+            if (!UpdateLayeredWindow(_hWnd, IntPtr.Zero, NativeLocation, _size, _hdcMemory, NativeSize.ZeroSize,
                 0, ref _blend, 0x00000002))
                 if (Marshal.GetLastWin32Error() != 1400)
                     throw new Win32Exception();
@@ -700,11 +698,11 @@ namespace QuavaVex
                 }
 
                 // The DC's first object is selected back, so the bitmap is deleted unselected.
-                SelectObject(_hdcScreen, _hdcBitmap);
-                DeleteDC(_hdcScreen);
+                SelectObject(_hdcMemory, _hOldBitmap);
+                DeleteDC(_hdcMemory);
                 DeleteObject(_hBitmap);
-                _hdcBitmap = IntPtr.Zero;
-                _hdcScreen = IntPtr.Zero;
+                _hOldBitmap = IntPtr.Zero;
+                _hdcMemory = IntPtr.Zero;
                 _hBitmap = IntPtr.Zero;
 
                 m_disposedValue = true;
