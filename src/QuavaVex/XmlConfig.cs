@@ -95,15 +95,15 @@ namespace QuavaVex
             var txt = new List<string>() { "<?xml version=\"1.0\" encoding=\"utf-8\" ?>", "<!-- " + Description + " -->" };
             txt.Add("<" + GetType().Name + ">");
 
-            var a = new SortedList<int, Ident>();
+            var sortedIdents = new SortedList<int, Ident>();
             foreach (var ident in idents.Values)
             {
                 // Settings are written in Index order. Two settings with the same Index make Add
                 // throw, so nothing is saved.
-                a.Add(ident.Index, ident);
+                sortedIdents.Add(ident.Index, ident);
             }
 
-            foreach (var ident in a.Values)
+            foreach (var ident in sortedIdents.Values)
             {
                 if (!ident.Description.IsNullOrEmpty())
                     txt.Add("<!-- " + ident.Description + " -->");
