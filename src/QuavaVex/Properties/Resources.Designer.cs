@@ -43,40 +43,48 @@ namespace QuavaVex.Properties {
             return resourceCulture;
         }
         
-        internal static void SetCulture(object value) {
-            resourceCulture = (global::System.Globalization.CultureInfo)value;
+        internal static void SetCulture(global::System.Globalization.CultureInfo value) {
+            resourceCulture = value;
         }
         
         /// <summary>
         ///   查找 System.Drawing.Bitmap 类型的本地化资源。
         /// </summary>
-        internal static global::System.Drawing.Bitmap GetBitmap1() {
-            object obj = ResourceManager.GetObject("btnMax", resourceCulture);
-            return ((global::System.Drawing.Bitmap)(obj));
+        internal static global::System.Drawing.Bitmap btnMax {
+            get {
+                object obj = ResourceManager.GetObject("btnMax", resourceCulture);
+                return ((global::System.Drawing.Bitmap)(obj));
+            }
         }
         
         /// <summary>
         ///   查找 System.Drawing.Bitmap 类型的本地化资源。
         /// </summary>
-        internal static global::System.Drawing.Bitmap GetBitmap2() {
-            object obj = ResourceManager.GetObject("btnMin", resourceCulture);
-            return ((global::System.Drawing.Bitmap)(obj));
+        internal static global::System.Drawing.Bitmap btnMin {
+            get {
+                object obj = ResourceManager.GetObject("btnMin", resourceCulture);
+                return ((global::System.Drawing.Bitmap)(obj));
+            }
         }
         
         /// <summary>
         ///   查找 System.Drawing.Bitmap 类型的本地化资源。
         /// </summary>
-        internal static global::System.Drawing.Bitmap GetBitmap3() {
-            object obj = ResourceManager.GetObject("btnPopup", resourceCulture);
-            return ((global::System.Drawing.Bitmap)(obj));
+        internal static global::System.Drawing.Bitmap btnPopup {
+            get {
+                object obj = ResourceManager.GetObject("btnPopup", resourceCulture);
+                return ((global::System.Drawing.Bitmap)(obj));
+            }
         }
         
         /// <summary>
         ///   查找 System.Drawing.Bitmap 类型的本地化资源。
         /// </summary>
-        internal static global::System.Drawing.Bitmap GetBitmap4() {
-            object obj = ResourceManager.GetObject("btnQuote", resourceCulture);
-            return ((global::System.Drawing.Bitmap)(obj));
+        internal static global::System.Drawing.Bitmap btnQuote {
+            get {
+                object obj = ResourceManager.GetObject("btnQuote", resourceCulture);
+                return ((global::System.Drawing.Bitmap)(obj));
+            }
         }
         
         /// <summary>
@@ -98,29 +106,37 @@ namespace QuavaVex.Properties {
         /// <summary>
         ///   查找 System.Drawing.Bitmap 类型的本地化资源。
         /// </summary>
-        internal static global::System.Drawing.Bitmap GetBitmap5() {
-            object obj = ResourceManager.GetObject("sbtnClose", resourceCulture);
-            return ((global::System.Drawing.Bitmap)(obj));
+        internal static global::System.Drawing.Bitmap sbtnClose {
+            get {
+                object obj = ResourceManager.GetObject("sbtnClose", resourceCulture);
+                return ((global::System.Drawing.Bitmap)(obj));
+            }
         }
         
-        internal static string GetString1() {
-            return ResourceManager.GetString("Version", resourceCulture);
-        }
-        
-        /// <summary>
-        ///   查找 System.Drawing.Bitmap 类型的本地化资源。
-        /// </summary>
-        internal static global::System.Drawing.Bitmap GetBitmap6() {
-            object obj = ResourceManager.GetObject("vnBtnClose", resourceCulture);
-            return ((global::System.Drawing.Bitmap)(obj));
+        internal static string Version {
+            get {
+                return ResourceManager.GetString("Version", resourceCulture);
+            }
         }
         
         /// <summary>
         ///   查找 System.Drawing.Bitmap 类型的本地化资源。
         /// </summary>
-        internal static global::System.Drawing.Bitmap GetBitmap7() {
-            object obj = ResourceManager.GetObject("vnBtnMax", resourceCulture);
-            return ((global::System.Drawing.Bitmap)(obj));
+        internal static global::System.Drawing.Bitmap vnBtnClose {
+            get {
+                object obj = ResourceManager.GetObject("vnBtnClose", resourceCulture);
+                return ((global::System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   查找 System.Drawing.Bitmap 类型的本地化资源。
+        /// </summary>
+        internal static global::System.Drawing.Bitmap vnBtnMax {
+            get {
+                object obj = ResourceManager.GetObject("vnBtnMax", resourceCulture);
+                return ((global::System.Drawing.Bitmap)(obj));
+            }
         }
     }
 }
